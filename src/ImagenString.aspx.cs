@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Drawing;
+using System.IO;
+
+namespace FormularioRegistro1
+{
+    public class ImagenString
+    {
+        public string ImageToBase64(Image imageIn)
+        {
+
+            using (MemoryStream ms = new MemoryStream())
+            {
+                imageIn.Save(ms, imageIn.RawFormat);
+
+                byte[] imageBytes = ms.ToArray();
+                string base64String = Convert.ToBase64String(imageBytes);
+
+                return base64String;
+            }
+        }
+
+        public static Image Base64ToImage(string base64String)
+        {
+            byte[] imageBytes = Convert.FromBase64String(base64String);
+            using (MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
+            {
+                Image image = Image.FromStream(ms, true);
+                return image;
+            }
+        }
+
+
+    }
+}
