@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
+using System.Configuration;
 using System.Data;
 
 namespace FormularioRegistro1
@@ -35,7 +36,7 @@ namespace FormularioRegistro1
 
         private void CargaDropDownList1()
         {
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
             conexion.Open();
             string sql = "Select * from CiudadRegistro order by Ciudad ASC"; //CONSULTA
@@ -59,7 +60,7 @@ namespace FormularioRegistro1
 
         private void modificarbd(string idmodificar)
         {
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
 
             conexion.Open();
@@ -93,7 +94,7 @@ namespace FormularioRegistro1
         private void InsertarDatos(string idmodificar = "")
         {
             TextBox4.Attributes["type"] = "password";
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
             conexion.Open();
 

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
+using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Security.Cryptography;
@@ -42,7 +43,7 @@ namespace FormularioRegistro1
 
 
 
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
             conexion.Open();
             string sql = "Select * from CiudadRegistro order by Ciudad ASC"; //CONSULTA
@@ -66,7 +67,7 @@ namespace FormularioRegistro1
 
         private void modificarbd(string idmodificar)
         {
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
             conexion.Open();
             SqlCommand comando = new SqlCommand("select Registro.Nombre, Registro.Apellido, Registro.Ciudad, Registro.Genero, Registro.Usuario," +
@@ -100,7 +101,7 @@ namespace FormularioRegistro1
         {
             try
             {
-                SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>");
+                SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString);
                 conexion.Open();
 
                 SqlCommand comando = new SqlCommand("Delete from Galeria where id_imagen = @id_imagen", conexion);
@@ -171,7 +172,10 @@ namespace FormularioRegistro1
             {
                 InsertarDatos(modificar);
             }
-            Response.Redirect("listado.aspx");
+            if (mensajer.InnerText == "")
+            {
+                Response.Redirect("listado.aspx");
+            }
 
 
         }
@@ -182,7 +186,7 @@ namespace FormularioRegistro1
         {
 
             TextBox4.Attributes["type"] = "password";
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
             conexion.Open();
 
 

@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
+using System.Configuration;
 
 namespace FormularioRegistro1
 {
@@ -24,11 +25,25 @@ namespace FormularioRegistro1
         {
             int cont = 0;            
 
-            SqlConnection cnn = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = YOUR_PASSWORD");
+            SqlConnection cnn = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString);
             cnn.Open();
+            // La contraseña se guarda cifrada: se busca la guardada que descifrada coincide con la escrita
+            string contraseña = "";
+            SqlCommand cmdContraseña = new SqlCommand("select Contraseña from Registro where Usuario = @usuario", cnn);
+            cmdContraseña.Parameters.AddWithValue("usuario", TextBox1.Text);
+            SqlDataReader rdContraseña = cmdContraseña.ExecuteReader();
+            while (rdContraseña.Read())
+            {
+                if (Crypto.DecryptStringAES((string)rdContraseña.GetValue(0), "<shared-secret>") == TextBox2.Text)
+                {
+                    contraseña = (string)rdContraseña.GetValue(0);
+                }
+            }
+            rdContraseña.Close();
+
             SqlCommand cmd = new SqlCommand("select id from Registro where Usuario = @usuario AND Contraseña = @contraseña", cnn);
             cmd.Parameters.AddWithValue("usuario", TextBox1.Text);
-            cmd.Parameters.AddWithValue("contraseña", TextBox2.Text);
+            cmd.Parameters.AddWithValue("contraseña", contraseña);
 
             SqlDataReader rd = cmd.ExecuteReader();
 

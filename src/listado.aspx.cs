@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
 using System.Data.SqlClient;
+using System.Configuration;
 
 
 
@@ -23,7 +24,7 @@ namespace FormularioRegistro1
 
         private void CargaDropDownList1()
         {
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
             conexion.Open();
             string sql = "Select * from CiudadRegistro order by Ciudad ASC"; //CONSULTA
@@ -49,7 +50,7 @@ namespace FormularioRegistro1
 
         private void CargaGrid1()
         {
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
 
 
             conexion.Open();
@@ -78,7 +79,7 @@ namespace FormularioRegistro1
 
         protected void listarbd(object sender, EventArgs e)
         {
-            SqlConnection conexion = new SqlConnection("data source = dbserver.example\\SQLEXPRESS; initial catalog = Practicas; user id = sa; password = <password>"); //CONEXION A LA BASE DE DATOS
+            SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["Practicas"].ConnectionString); //CONEXION A LA BASE DE DATOS
             int id;
             string idtexto = TextBox10.Text;
             string ciudad = DropDownList1.SelectedValue; //SELECCIONA VALOR VACIO O TODAS LAS CIUDADES
