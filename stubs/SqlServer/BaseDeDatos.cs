@@ -16,7 +16,10 @@ namespace SqlServer
             conexion.Open();
             esquema = Regex.Replace(esquema, @"\bint\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", Opciones);
             esquema = Regex.Replace(esquema, @"\(\s*max\s*\)", "", Opciones);
-            new SqliteCommand(esquema, conexion).ExecuteNonQuery();
+            using (var comando = new SqliteCommand(esquema, conexion))
+            {
+                comando.ExecuteNonQuery();
+            }
         }
 
         // Writes each statement's result and DONE into r; a failed statement ends the command with an ERROR
@@ -60,7 +63,7 @@ namespace SqlServer
                 sentencia = "INSERT INTO " + insertar.Groups[1].Value + " (" + string.Join(", ", ColumnasSinIdentidad(insertar.Groups[1].Value)) + ") " + insertar.Groups[2].Value;
             }
             Match asignar = Regex.Match(sentencia, @"^SELECT\s+(@\w+)\s*=\s*(.*)$", Opciones);
-            var comando = new SqliteCommand(asignar.Success ? "SELECT " + asignar.Groups[2].Value : sentencia, conexion);
+            using var comando = new SqliteCommand(asignar.Success ? "SELECT " + asignar.Groups[2].Value : sentencia, conexion);
             foreach (var v in variables)
             {
                 comando.Parameters.AddWithValue(v.Key, v.Value);
@@ -108,7 +111,7 @@ namespace SqlServer
         List<string> ColumnasSinIdentidad(string tabla)
         {
             var columnas = new List<string>();
-            var comando = new SqliteCommand("SELECT name, type, pk FROM pragma_table_info(@tabla)", conexion);
+            using var comando = new SqliteCommand("SELECT name, type, pk FROM pragma_table_info(@tabla)", conexion);
             comando.Parameters.AddWithValue("@tabla", tabla);
             using (SqliteDataReader lector = comando.ExecuteReader())
             {
