@@ -43,11 +43,6 @@ namespace SqlServer
             W.Write(b);
         }
 
-        public void EnvChange(byte tipo, byte[] nuevo, byte[] viejo)
-        {
-            Token(0xE3, r => { r.W.Write(tipo); r.W.Write(nuevo); r.W.Write(viejo); });
-        }
-
         public void LoginAck()
         {
             Token(0xAD, r =>

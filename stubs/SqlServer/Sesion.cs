@@ -56,8 +56,9 @@ namespace SqlServer
                         {
                             tamañoPaquete = pedido;
                         }
-                        r.EnvChange(7, Concatenar(new byte[] { 5 }, Respuesta.Intercalacion), new byte[] { 0 });
-                        r.EnvChange(4, BVarchar(tamañoPaquete.ToString()), BVarchar(anterior));
+                        // ENVCHANGE: the collation (new value, no old one), then the packet size
+                        r.Token(0xE3, e => { e.W.Write((byte)7); e.W.Write((byte)5); e.W.Write(Respuesta.Intercalacion); e.W.Write((byte)0); });
+                        r.Token(0xE3, e => { e.W.Write((byte)4); e.BVarchar(tamañoPaquete.ToString()); e.BVarchar(anterior); });
                         r.LoginAck();
                         r.Done(0, 0);
                         break;
@@ -156,16 +157,6 @@ namespace SqlServer
             }
             pos += 4;
             return Encoding.Unicode.GetString(texto.ToArray());
-        }
-
-        static byte[] BVarchar(string s)
-        {
-            return Concatenar(new[] { (byte)s.Length }, Encoding.Unicode.GetBytes(s));
-        }
-
-        static byte[] Concatenar(byte[] a, byte[] b)
-        {
-            return a.Concat(b).ToArray();
         }
 
         byte[] LeerMensaje(out int tipo)
