@@ -22,6 +22,7 @@
         <p>Contraseña <asp:TextBox ID="TextBox4" runat="server" /></p>
         <p>Correo <asp:TextBox ID="TextBox5" runat="server" /></p>
         <p>Teléfono <asp:TextBox ID="TextBox6" runat="server" /></p>
+        <div id="mensajer" runat="server" style="display:none"></div>
         <asp:Button ID="Button1" runat="server" Text="Guardar" OnClick="Button_Click1" />
         <asp:Button ID="btnCancel" runat="server" Text="Cancelar" OnClientClick="location.href = 'listado.aspx'; return false;" />
     </form>

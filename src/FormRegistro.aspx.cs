@@ -21,6 +21,10 @@ namespace FormularioRegistro1
                 string mod = EditarRegistro();
                 if (mod != "")
                 {
+                    if (Session["usuario"] == null)
+                    {
+                        Response.Redirect("Login.aspx");
+                    }
                     modificarbd(mod);
                 }
 
@@ -84,6 +88,12 @@ namespace FormularioRegistro1
 
         protected void Button_Click1(object sender, EventArgs e)
         {
+            if (TextBox4.Text == "")
+            {
+                mensajer.InnerText = "La contraseña no puede estar vacía";
+                mensajer.Attributes.Add("Style", "Display:block");
+                return;
+            }
             // Traer EditarRegistro, si devuelve un id, manda dicho id
             TextBox4.Text = Crypto.EncryptStringAES(TextBox4.Text, "<shared-secret>");
             string modificar = EditarRegistro();

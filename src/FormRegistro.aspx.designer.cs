@@ -13,5 +13,6 @@ namespace FormularioRegistro1
         protected global::System.Web.UI.WebControls.TextBox TextBox6;
         protected global::System.Web.UI.WebControls.Button Button1;
         protected global::System.Web.UI.WebControls.Button btnCancel;
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl mensajer;
     }
 }

@@ -25,6 +25,10 @@ namespace FormularioRegistro1
                 string mod = EditarRegistro();
                 if (mod != "")
                 {
+                    if (Session["usuario"] == null)
+                    {
+                        Response.Redirect("Login.aspx");
+                    }
                     modificarbd(mod);
                 }
 
@@ -71,7 +75,7 @@ namespace FormularioRegistro1
 
             conexion.Open();
             SqlCommand comando = new SqlCommand("select Registro.Nombre, Registro.Apellido, Registro.Ciudad, Registro.Genero, Registro.Usuario," +
-                "Registro.Contraseña, Registro.Correo, Registro.Telefono, Galeria.imagen,  Galeria.id_imagen from Registro INNER JOIN Galeria " +
+                "Registro.Contraseña, Registro.Correo, Registro.Telefono, Galeria.imagen,  Galeria.id_imagen from Registro LEFT JOIN Galeria " +
                 "On Registro.id = Galeria.id_registro where Registro.Id = @id", conexion); //CONSULTA
             comando.Parameters.AddWithValue("id", idmodificar);
               
@@ -87,7 +91,7 @@ namespace FormularioRegistro1
                 TextBox4.Text = Crypto.DecryptStringAES((string)dr.GetValue(5), "<shared-secret>");
                 TextBox5.Text = (string)dr.GetValue(6);
                 TextBox6.Text = (string)dr.GetValue(7);
-                if ((string)dr.GetValue(8) != "")
+                if (dr.GetValue(8).ToString() != "")
                 {
                     ContenedorImagen.Controls.Add(new LiteralControl("<div id=tarjeta" + ((int)dr.GetValue(9)) + " class=card col style=width:20% !important;>" + "<img class=card-img-top width=250px height=250px src=\"" + (string)dr.GetValue(8) + "\" alt=Card_image_cap />"
                     + "<div class=card-body>" + "<button type=button class=btn btn-primary onClick=borrarFotos(" + ((int)dr.GetValue(9)) + ")>Eliminar</a>" + "</div>" + "</div>"));
@@ -122,6 +126,12 @@ namespace FormularioRegistro1
         }
         protected void Button_Click1(object sender, EventArgs e)
         {
+            if (TextBox4.Text == "")
+            {
+                mensajer.InnerText = "La contraseña no puede estar vacía";
+                mensajer.Attributes.Add("Style", "Display:block");
+                return;
+            }
             // Traer EditarRegistro, si devuelve un id, manda dicho id
             TextBox4.Text = Crypto.EncryptStringAES(TextBox4.Text, "<shared-secret>");
             string modificar = EditarRegistro();
@@ -133,7 +143,7 @@ namespace FormularioRegistro1
                     if (FileUpload1.PostedFile.ContentType == "image/jpeg")
                     {
 
-                        string filename = Path.GetFileName(FileUpload1.FileName);
+                        string filename = Guid.NewGuid() + ".jpg";
                         FileUpload1.SaveAs(Server.MapPath("/Imagen/") + filename);
 
                         string base64 = "data:image/jpeg;base64," + Convert.ToBase64String(File.ReadAllBytes(Server.MapPath("/Imagen/") + filename));
@@ -145,7 +155,7 @@ namespace FormularioRegistro1
                     }
                     else if (FileUpload1.PostedFile.ContentType == "image/png")
                     {
-                        string filename = Path.GetFileName(FileUpload1.FileName);
+                        string filename = Guid.NewGuid() + ".png";
                         FileUpload1.SaveAs(Server.MapPath("/Imagen/") + filename);
 
                         string base64 = "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes(Server.MapPath("/Imagen/") + filename));
@@ -176,6 +186,10 @@ namespace FormularioRegistro1
             {
                 Response.Redirect("listado.aspx");
             }
+            else
+            {
+                TextBox4.Text = Crypto.DecryptStringAES(TextBox4.Text, "<shared-secret>");
+            }
 
 
         }
@@ -199,7 +213,7 @@ namespace FormularioRegistro1
                     
 
                     SqlCommand comando = new SqlCommand("INSERT into Registro values(@nombre,@apellido,@ciudad,@genero,@usuario,@contraseña,@correo,@telefono);" + 
-                        lastId + "INSERT into Galeria values (@aux,@imagen)", conexion); //CONSULTA
+                        (imagen != "" ? lastId + "INSERT into Galeria values (@aux,@imagen)" : ""), conexion); //CONSULTA
 
                     comando.Parameters.AddWithValue("nombre", TextBox1.Text);
                     comando.Parameters.AddWithValue("apellido", TextBox2.Text);
@@ -225,7 +239,7 @@ namespace FormularioRegistro1
                 try
                 {
                     SqlCommand comando = new SqlCommand("UPDATE Registro set Nombre = @nombre, Apellido = @apellido, Ciudad = @ciudad, Genero = @genero, Usuario = @usuario, " +
-                        "Contraseña = @contraseña, Correo = @correo, Telefono = @telefono where Id = @idmodificar;" + "INSERT into Galeria values (@idmodificar,@imagen)", conexion);
+                        "Contraseña = @contraseña, Correo = @correo, Telefono = @telefono where Id = @idmodificar;" + (imagen != "" ? "INSERT into Galeria values (@idmodificar,@imagen)" : ""), conexion);
 
                     comando.Parameters.AddWithValue("idmodificar", idmodificar);
                     comando.Parameters.AddWithValue("nombre", TextBox1.Text);
@@ -247,6 +261,7 @@ namespace FormularioRegistro1
                     mensajer.Attributes.Add("Style", "Display:block");
                 }
             }
+            conexion.Close();
 
 
         }

@@ -60,6 +60,7 @@ namespace FormularioRegistro1
             }
             else
             {
+                Session["usuario"] = TextBox1.Text;
                 Response.Redirect("listado.aspx");
             }
         }

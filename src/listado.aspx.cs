@@ -15,6 +15,10 @@ namespace FormularioRegistro1
     {
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (Session["usuario"] == null)
+            {
+                Response.Redirect("Login.aspx");
+            }
             if (!IsPostBack)
             {
                 CargaGrid1();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -20,6 +21,14 @@ namespace FormularioRegistro1.Tests
         };
 
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+        // The list and the edit pages need a logged-in user: registers one and logs in once
+        static PaginasPruebas()
+        {
+            string usuario = Unico("admin");
+            AssertVaAlListado(Enviar("FormRegistro.aspx", Registro("Admin", "Admin", "", "", usuario, "clave")));
+            AssertVaAlListado(Enviar("Login.aspx", new Dictionary<string, string> { ["TextBox1"] = usuario, ["TextBox2"] = "clave", ["Button1"] = "Entrar" }));
+        }
 
         static string Leer(string pagina)
         {
@@ -126,6 +135,12 @@ namespace FormularioRegistro1.Tests
             string id1 = Registrar("FormRegistro.aspx", Registro("Eva", apellido, "Madrid", "Mujer", Unico("eva"), "clave1"));
             string id2 = Registrar("FormRegistro.aspx", Registro("Juan", apellido, "Bilbao", "Hombre", Unico("juan"), "clave2"));
 
+            var anonimo = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = cliente.BaseAddress };
+            foreach (string pagina in new[] { "listado.aspx", "FormRegistro1.aspx?id=" + id1 })
+            {
+                Assert.EndsWith("Login.aspx", anonimo.GetAsync(pagina).Result.Headers.Location.ToString());
+            }
+
             string todo = Leer("listado.aspx");
             Assert.Contains(id1, Ids(todo));
             Assert.Contains(id2, Ids(todo));
@@ -162,6 +177,7 @@ namespace FormularioRegistro1.Tests
             string edicion = Leer("FormRegistro.aspx?id=" + id);
             Assert.Contains("value=\"clave\" name=\"TextBox4\"", edicion);
             Assert.Contains("<option selected=\"selected\" value=\"Sevilla\">", edicion);
+            Assert.Contains("value=\"Luis\"", Leer("FormRegistro1.aspx?id=" + id));
 
             AssertVaAlListado(Enviar("FormRegistro.aspx?id=" + id, Registro("Luis Miguel", "Gil", "Valencia", "Hombre", usuario, "nueva")));
             List<string> celdas = Celdas(Buscar(new Dictionary<string, string> { ["TextBox20"] = usuario }), id);
@@ -172,7 +188,12 @@ namespace FormularioRegistro1.Tests
         [Fact]
         public void RegistraConFotoYLaBorra()
         {
-            string id = Registrar("FormRegistro1.aspx", Registro("Rosa", "Sanz", "Valencia", "Mujer", Unico("rosa"), "clave"), "foto.png", "image/png", Png);
+            string imagenes = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "src", "Imagen");
+            int ficheros = Directory.GetFiles(imagenes).Length;
+            Dictionary<string, string> rosa = Registro("Rosa", "Sanz", "Valencia", "Mujer", Unico("rosa"), "clave");
+            string id = Registrar("FormRegistro1.aspx", rosa, "foto.png", "image/png", Png);
+            AssertVaAlListado(Enviar("FormRegistro1.aspx?id=" + id, rosa, "foto.png", "image/png", Png));
+            Assert.Equal(ficheros + 2, Directory.GetFiles(imagenes).Length);
 
             string edicion = Leer("FormRegistro1.aspx?id=" + id);
             Assert.Contains("value=\"Rosa\"", edicion);
@@ -181,7 +202,7 @@ namespace FormularioRegistro1.Tests
 
             var json = new StringContent("{\"id_imagen\": " + tarjeta.Groups[1].Value + "}", Encoding.UTF8, "application/json");
             Assert.Equal("{\"d\":\"Imagen borrada correctamente\"}", cliente.PostAsync("FormRegistro1.aspx/BorradorFotos", json).Result.Content.ReadAsStringAsync().Result);
-            Assert.DoesNotContain("<div id=tarjeta", Leer("FormRegistro1.aspx?id=" + id));
+            Assert.DoesNotContain("<div id=tarjeta" + tarjeta.Groups[1].Value + " ", Leer("FormRegistro1.aspx?id=" + id));
         }
 
         [Fact]
@@ -189,6 +210,18 @@ namespace FormularioRegistro1.Tests
         {
             string html = Html(Enviar("FormRegistro1.aspx", Registro("Pedro", "Ruiz", "", "", Unico("pedro"), "clave"), "nota.txt", "text/plain", Encoding.UTF8.GetBytes("hola")));
             Assert.Contains("<div id=\"mensajer\" style=\"Display:block\">Estado: Solo se aceptan imagenes en formato JPEG o PNG!</div>", html);
+            Assert.Contains("value=\"clave\" name=\"TextBox4\"", html);
+        }
+
+        [Fact]
+        public void ContraseñaVaciaMuestraElMensaje()
+        {
+            foreach (string pagina in new[] { "FormRegistro.aspx", "FormRegistro1.aspx" })
+            {
+                HttpResponseMessage respuesta = Enviar(pagina, Registro("Sin", "Clave", "", "", Unico("sinclave"), ""));
+                Assert.Equal(HttpStatusCode.OK, respuesta.StatusCode);
+                Assert.Contains("<div id=\"mensajer\" style=\"Display:block\">La contraseña no puede estar vacía</div>", Html(respuesta));
+            }
         }
     }
 }
