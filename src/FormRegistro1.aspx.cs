@@ -93,8 +93,8 @@ namespace FormularioRegistro1
                 TextBox6.Text = (string)dr.GetValue(7);
                 if (dr.GetValue(8).ToString() != "")
                 {
-                    ContenedorImagen.Controls.Add(new LiteralControl("<div id=tarjeta" + ((int)dr.GetValue(9)) + " class=card col style=width:20% !important;>" + "<img class=card-img-top width=250px height=250px src=\"" + (string)dr.GetValue(8) + "\" alt=Card_image_cap />"
-                    + "<div class=card-body>" + "<button type=button class=btn btn-primary onClick=borrarFotos(" + ((int)dr.GetValue(9)) + ")>Eliminar</a>" + "</div>" + "</div>"));
+                    ContenedorImagen.Controls.Add(new LiteralControl("<div id=tarjeta" + dr.GetValue(9) + " class=card col style=width:20% !important;>" + "<img class=card-img-top width=250px height=250px src=\"" + dr.GetValue(8) + "\" alt=Card_image_cap />"
+                    + "<div class=card-body>" + "<button type=button class=btn btn-primary onClick=borrarFotos(" + dr.GetValue(9) + ")>Eliminar</a>" + "</div>" + "</div>"));
                 }
             }
             conexion.Close();

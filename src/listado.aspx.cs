@@ -114,8 +114,8 @@ namespace FormularioRegistro1
                     SqlCommand comando = new SqlCommand("select * from Registro where id like @id and Genero like @genero" +
                         " and Ciudad like @ciudad", conexion);//CONSULTA POR ID
                     comando.Parameters.AddWithValue("id", idstring);
-                    comando.Parameters.AddWithValue("genero", genero.ToString());
-                    comando.Parameters.AddWithValue("ciudad", ciudad.ToString());
+                    comando.Parameters.AddWithValue("genero", genero);
+                    comando.Parameters.AddWithValue("ciudad", ciudad);
                     
                     SqlDataReader dr = comando.ExecuteReader(); //GUARDA LOS DATOS DE ESA CONSULTA
 
