@@ -282,8 +282,7 @@ namespace FormularioRegistro1
                 checkid = Server.UrlDecode(Request.QueryString["id"]);
             }
 
-            string editar = Server.HtmlEncode(checkid);
-            return editar;
+            return Server.HtmlEncode(checkid);
 
 
         }

@@ -17,9 +17,7 @@ namespace FormularioRegistro1
                 imageIn.Save(ms, imageIn.RawFormat);
 
                 byte[] imageBytes = ms.ToArray();
-                string base64String = Convert.ToBase64String(imageBytes);
-
-                return base64String;
+                return Convert.ToBase64String(imageBytes);
             }
         }
 
@@ -28,8 +26,7 @@ namespace FormularioRegistro1
             byte[] imageBytes = Convert.FromBase64String(base64String);
             // The image reads from its stream while it lives, so the stream is not disposed here
             MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length);
-            Image image = Image.FromStream(ms, true);
-            return image;
+            return Image.FromStream(ms, true);
         }
 
 
