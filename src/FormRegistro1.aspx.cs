@@ -132,6 +132,7 @@ namespace FormularioRegistro1
                 mensajer.Attributes.Add("Style", "Display:block");
                 return;
             }
+            string contraseña = TextBox4.Text;
             // Traer EditarRegistro, si devuelve un id, manda dicho id
             TextBox4.Text = Crypto.EncryptStringAES(TextBox4.Text, "<shared-secret>");
             string modificar = EditarRegistro();
@@ -188,7 +189,7 @@ namespace FormularioRegistro1
             }
             else
             {
-                TextBox4.Text = Crypto.DecryptStringAES(TextBox4.Text, "<shared-secret>");
+                TextBox4.Text = contraseña;
             }
 
 
